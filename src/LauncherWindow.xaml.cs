@@ -1,0 +1,17 @@
+using System;
+using static Launcher.Views.NativeMethods;
+using static System.Uri;
+
+namespace Launcher
+{
+    internal enum Region
+    {
+        /// <summary>
+        /// Auto is -1, so JP, US and EU keep the values 0, 1 and 2.
+        /// </summary>
+        Auto = -1,
+        JP,
+        US,
+        EU
+    }
+}
