@@ -92,9 +92,9 @@ namespace Launcher {
             using (RegistryKey playonlinekey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32)) {
                 RegistryKey key = null;
                 try {
-                    // America uses the bare key name; every other region appends its enum member
-                    // name.
-                    string path = string.Format(System.Globalization.CultureInfo.InvariantCulture, @"SOFTWARE\PlayOnline{0}", region == Region.America ? string.Empty : region.ToString());
+                    // The Japanese client uses the bare key name; the US and European clients append
+                    // their enum member name.
+                    string path = string.Format(System.Globalization.CultureInfo.InvariantCulture, @"SOFTWARE\PlayOnline{0}", region == Region.JP ? string.Empty : region.ToString());
                     key = playonlinekey.OpenSubKey(path);
                     RegistryKey result = key;
                     // Ownership passes to the caller, who must dispose the key. The result is null

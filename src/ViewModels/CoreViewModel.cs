@@ -7,6 +7,7 @@ using System.Linq;
 using System.Runtime.InteropServices.ComTypes;
 using System.Threading;
 using System.Windows.Input;
+using System.Windows.Threading;
 using Launcher.Utilities;
 
 namespace Launcher.ViewModels
@@ -177,19 +178,19 @@ namespace Launcher.ViewModels
         {
             var property = e.PropertyName;
 
-            // Manifest events may arrive on worker threads. They are run on the UI thread, and
-            // Invoke blocks the raising thread until the handler returns. Only Plugins and Addons
-            // are forwarded; every other property is dropped.
+            // Manifest events may arrive on worker threads. They are queued on the UI thread, as
+            // ViewModel does. Only Plugins and Addons are forwarded; every other property is
+            // dropped.
             if (property == "Plugins")
                 if (Dispatcher.Thread == Thread.CurrentThread)
                     ModelPropertyChanged(property);
                 else
-                    Dispatcher.Invoke(new Action<string>(ModelPropertyChanged), property);
+                    Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action<string>(ModelPropertyChanged), property);
             else if (property == "Addons")
                 if (Dispatcher.Thread == Thread.CurrentThread)
                     ModelPropertyChanged(property);
                 else
-                    Dispatcher.Invoke(new Action<string>(ModelPropertyChanged), property);
+                    Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action<string>(ModelPropertyChanged), property);
         }
     }
 }

@@ -84,12 +84,12 @@ namespace Launcher.ViewModels
 
         private void DispatchPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // Invoke is synchronous, so a model change raised off the UI thread waits until the
-            // handler has run.
+            // A model change raised off the UI thread is queued on it; the raising thread does not
+            // wait for the handler, as Mono's Dispatcher cannot Invoke across threads.
             if (dispatcher.Thread == System.Threading.Thread.CurrentThread)
                 ModelPropertyChanged(e.PropertyName);
             else
-                dispatcher.Invoke(new Action<string>(ModelPropertyChanged), e.PropertyName);
+                dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action<string>(ModelPropertyChanged), e.PropertyName);
         }
 
         bool IWeakEventListener.ReceiveWeakEvent(Type managerType, object sender, EventArgs e)
