@@ -37,8 +37,16 @@ namespace Launcher.ViewModels
             this.model = model;
             this.dispatcher = dispatcher;
             // A weak listener keeps the model from holding this view model alive. An empty name
-            // subscribes to every property.
-            PropertyChangedEventManager.AddListener(this.model, this, string.Empty);
+            // subscribes to every property. Mono's WindowsBase has no weak event managers: there
+            // the view model listens directly, and lives as long as its model.
+            try
+            {
+                PropertyChangedEventManager.AddListener(this.model, this, string.Empty);
+            }
+            catch (NotImplementedException)
+            {
+                this.model.PropertyChanged += DispatchPropertyChanged;
+            }
         }
 
         public T Model { get { return model; } }
