@@ -124,8 +124,8 @@ namespace Launcher {
         }
 
         /// <summary>
-        /// Loads the manifest and the add-on repository, installs the required plugins and brings
-        /// the files of installed add-ons and the libs up to date.
+        /// Loads the manifest and installs the required plugins, then loads the add-on repository
+        /// and brings the files of installed add-ons and the libs up to date.
         /// </summary>
         private void Update() {
             string archive = Path.Combine(LocalPath, "addons.zip");
@@ -136,14 +136,14 @@ namespace Launcher {
                     }
                 }
 
+                foreach (var plugin in Manifest.Instance.Plugins.Where(p => p.IsRequired && !p.IsInstalled)) {
+                    new InstallPluginTask(plugin).Run();
+                }
+
                 client.DownloadFile(this.addonarchive, archive);
                 using (var stream = client.OpenRead(this.addontree)) {
                     AddonManifest.Instance.Load(stream, archive);
                 }
-            }
-
-            foreach (var plugin in Manifest.Instance.Plugins.Where(p => p.IsRequired && !p.IsInstalled)) {
-                new InstallPluginTask(plugin).Run();
             }
 
             foreach (var file in AddonManifest.Instance.UpdatedFiles) {
