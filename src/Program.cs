@@ -1,6 +1,5 @@
 using System;
 using System.Configuration;
-using System.Linq;
 using System.Threading;
 using NDesk.Options;
 using Path = System.IO.Path;
