@@ -90,12 +90,11 @@ namespace Launcher {
         }
 
         /// <summary>
-        /// Starts pol.exe of the profile's region, or for Auto of the first region installed, with
-        /// the profile's name as its argument.
+        /// Starts pol.exe of the profile's ClientRegion with the profile's name as its argument.
         /// </summary>
         public void Launch(Profile profile) {
             this.Status = ApplicationStatus.Launching;
-            var region = profile.Region == Region.Auto ? ClientInfo.InstalledRegions.FirstOrDefault() : profile.Region;
+            var region = profile.ClientRegion;
             string directory = ClientInfo.GetPlayOnlineInstallDirectory(region);
             if (directory == null) {
                 this.LaunchFailed(this, EventArgs.Empty);

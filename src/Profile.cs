@@ -137,6 +137,13 @@ namespace Launcher {
             }
         }
 
+        /// <summary>
+        /// The region whose client runs this profile: its own, or for Auto the first installed.
+        /// </summary>
+        public Region ClientRegion {
+            get { return this.Region == Region.Auto ? ClientInfo.InstalledRegions.FirstOrDefault() : this.Region; }
+        }
+
         public Logs Logs {
             get { return this.logs; }
             set {
@@ -217,12 +224,11 @@ namespace Launcher {
         }
 
         /// <summary>
-        /// Takes the window resolution of the game client installed for this profile's region, or
-        /// for Auto the first region installed. Without a client nothing changes.
+        /// Takes the window resolution of the game client of ClientRegion. Without a client nothing
+        /// changes.
         /// </summary>
         public void Import() {
-            var region = this.Region == Region.Auto ? ClientInfo.InstalledRegions.FirstOrDefault() : this.Region;
-            using (RegistryKey key = ClientInfo.GetPlayOnlineRegistryKey(region)) {
+            using (RegistryKey key = ClientInfo.GetPlayOnlineRegistryKey(this.ClientRegion)) {
                 using (RegistryKey settings = key == null ? null : key.OpenSubKey(@"SquareEnix\FinalFantasyXI")) {
                     if (settings != null) {
                         this.Width = (int)settings.GetValue("0001", this.Width);
