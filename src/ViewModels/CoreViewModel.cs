@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices.ComTypes;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Input;
 using System.Windows.Threading;
@@ -135,9 +136,9 @@ namespace Launcher.ViewModels
             var path = new Uri(typeof(CoreViewModel).Assembly.EscapedCodeBase).LocalPath;
             var shell = (IShellLink)new ShellLink();
             shell.SetPath(path);
-            // Backslashes must be doubled before quotes are escaped, or the backslashes added for
-            // the quotes would be doubled too. Example: My"Pro becomes -p="My\"Pro".
-            shell.SetArguments("-p=\"" + profile.Name.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"");
+            // Backslashes are doubled only before a quote or the closing quote, as the command line
+            // keeps every other backslash as it is. Example: My"Pro\ becomes -p="My\"Pro\\".
+            shell.SetArguments("-p=\"" + Regex.Replace(profile.Name, @"(\\*)(""|\z)", m => m.Groups[1].Value + m.Groups[1].Value + (m.Groups[2].Length > 0 ? "\\\"" : string.Empty)) + "\"");
             shell.SetWorkingDirectory(Path.GetDirectoryName(path));
 
             // An empty name means the default profile. The argument above stays empty, and only
