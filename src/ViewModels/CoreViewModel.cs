@@ -137,8 +137,10 @@ namespace Launcher.ViewModels
             var shell = (IShellLink)new ShellLink();
             shell.SetPath(path);
             // Backslashes are doubled only before a quote or the closing quote, as the command line
-            // keeps every other backslash as it is. Example: My"Pro\ becomes -p="My\"Pro\\".
-            shell.SetArguments("-p=\"" + Regex.Replace(profile.Name, @"(\\*)(""|\z)", m => m.Groups[1].Value + m.Groups[1].Value + (m.Groups[2].Length > 0 ? "\\\"" : string.Empty)) + "\"");
+            // keeps every other backslash as it is. They are doubled before quotes are escaped, or
+            // the backslashes added for the quotes would be doubled too. Example: My"Pro\ becomes
+            // -p="My\"Pro\\".
+            shell.SetArguments("-p=\"" + Regex.Replace(profile.Name, @"(\\+)(?=""|\z)", "$1$1").Replace("\"", "\\\"") + "\"");
             shell.SetWorkingDirectory(Path.GetDirectoryName(path));
 
             // An empty name means the default profile. The argument above stays empty, and only
