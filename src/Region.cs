@@ -1,7 +1,3 @@
-using System;
-using static Launcher.Views.NativeMethods;
-using static System.Uri;
-
 namespace Launcher
 {
     internal enum Region
