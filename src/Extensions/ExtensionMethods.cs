@@ -267,15 +267,15 @@ namespace Launcher.Extensions
             // That is why the keys above are handled first: Insert, the arrows, Home and similar
             // keys would otherwise come back as their numeric keypad twins. The result is cast
             // straight to Key, so Key members for ordinary keys must equal their scan codes.
-            var scanCode = NativeMethods.MapVirtualKeyEx((uint)System.Windows.Input.KeyInterop.VirtualKeyFromKey(value), 0, System.IntPtr.Zero);
+            var scanCode = NativeMethods.MapVirtualKeyEx((uint)System.Windows.Input.KeyInterop.VirtualKeyFromKey(value), NativeMethods.MAPVK_VK_TO_VSC, System.IntPtr.Zero);
             // A scan code with no Key member, including 0 when Windows has no mapping, becomes
             // Key.None rather than an undefined enum value.
-            if (!System.Enum.IsDefined(typeof(Key), (Key)(int)scanCode))
+            if (!System.Enum.IsDefined(typeof(Key), (Key)scanCode))
             {
                 return Key.None;
             }
 
-            return (Key)(int)scanCode;
+            return (Key)scanCode;
         }
 
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Maintainability", "CA1502", Justification = "Cannot be simplified any further.")]
@@ -444,7 +444,7 @@ namespace Launcher.Extensions
             // 3 turns it into a left/right-aware virtual key. A plain scan code carries no
             // extended flag, so keys that share a code with another key are mapped explicitly
             // above. A code with no mapping yields virtual key 0.
-            return System.Windows.Input.KeyInterop.KeyFromVirtualKey((int)NativeMethods.MapVirtualKeyEx((uint)value, 3, System.IntPtr.Zero));
+            return System.Windows.Input.KeyInterop.KeyFromVirtualKey((int)NativeMethods.MapVirtualKeyEx((uint)value, NativeMethods.MAPVK_VSC_TO_VK_EX, System.IntPtr.Zero));
         }
 
         internal static void WriteStruct<T>(this System.IO.MemoryMappedFiles.MemoryMappedViewAccessor view, long offset, T data)

@@ -34,7 +34,7 @@ namespace Launcher.Views
                 Marshal.ThrowExceptionForHR(NativeMethods.DwmIsCompositionEnabled(out enabled));
                 if (enabled)
                 {
-                    Marshal.ThrowExceptionForHR(NativeMethods.DwmSetWindowAttribute(window, 2 /* DWMWA_NCRENDERING_POLICY */, ref pvAttribute, sizeof(int)));
+                    Marshal.ThrowExceptionForHR(NativeMethods.DwmSetWindowAttribute(window, NativeMethods.DWMWA_NCRENDERING_POLICY, ref pvAttribute, sizeof(int)));
                     Marshal.ThrowExceptionForHR(NativeMethods.DwmExtendFrameIntoClientArea(window, ref margins));
                 }
             }
