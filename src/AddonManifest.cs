@@ -106,9 +106,9 @@ namespace Launcher {
             // with the current Installed flags.
             var updatedfiles =
                 (from f in newAddons.SelectMany(e => e.Installed ? e.Files : new AddonFile[0]).Concat(newLibs)
-                 select new {f, o = oldfiles.SingleOrDefault(e => e.Path == f.Path)} into a
-                 where a.o == null || a.o.Hash != a.f.Hash
-                 select a.f);
+                 let o = oldfiles.SingleOrDefault(e => e.Path == f.Path)
+                 where o == null || o.Hash != f.Hash
+                 select f);
 
             this.Addons = newAddons.AsReadOnly();
             this.UpdatedFiles = updatedfiles;
@@ -183,9 +183,9 @@ namespace Launcher {
                 string mainname = group.Key + ".lua";
                 TreeNode[] nodes =
                     (from n in @group.Value
-                     select new {n, file = n.Path.Split(path_splitters, 3)[2]} into a
-                     where mainname.Equals(a.file, StringComparison.OrdinalIgnoreCase)
-                     select a.n).ToArray();
+                     let file = n.Path.Split(path_splitters, 3)[2]
+                     where mainname.Equals(file, StringComparison.OrdinalIgnoreCase)
+                     select n).ToArray();
 
                 if (nodes.Any()) {
                     var addon = new Addon(

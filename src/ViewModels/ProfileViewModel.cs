@@ -68,7 +68,7 @@ namespace Launcher.ViewModels
         /// <summary>
         /// The widest current mode across all displays. First throws if no display is reported.
         /// </summary>
-        public static int MaximumWidth { get { return Display.GetDisplays().Select(d => new { d, w = d.GetCurrentDisplayMode().Width }).OrderByDescending(a => a.w).Select(a => a.w).First(); } }
+        public static int MaximumWidth { get { return (from d in Display.GetDisplays() let w = d.GetCurrentDisplayMode().Width orderby w descending select w).First(); } }
 
         public int Height
         {
@@ -94,7 +94,7 @@ namespace Launcher.ViewModels
             }
         }
 
-        public static int MaximumHeight { get { return Display.GetDisplays().Select(d => new { d, w = d.GetCurrentDisplayMode().Height }).OrderByDescending(a => a.w).Select(a => a.w).First(); } }
+        public static int MaximumHeight { get { return (from d in Display.GetDisplays() let h = d.GetCurrentDisplayMode().Height orderby h descending select h).First(); } }
         /// <summary>
         /// Any stored factor above 1 reads as on. Writing always stores exactly 2 or 1.
         /// </summary>
