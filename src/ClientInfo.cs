@@ -89,13 +89,13 @@ namespace Launcher {
         }
 
         public static RegistryKey GetPlayOnlineRegistryKey(Region region) {
-            using (RegistryKey playonlinekey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32)) {
+            using (RegistryKey localmachinekey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32)) {
                 RegistryKey key = null;
                 try {
                     // The Japanese client uses the bare key name; the US and European clients append
                     // their enum member name.
                     string path = string.Format(System.Globalization.CultureInfo.InvariantCulture, @"SOFTWARE\PlayOnline{0}", region == Region.JP ? string.Empty : region.ToString());
-                    key = playonlinekey.OpenSubKey(path);
+                    key = localmachinekey.OpenSubKey(path);
                     RegistryKey result = key;
                     // Ownership passes to the caller, who must dispose the key. The result is null
                     // if the key is absent.
@@ -171,8 +171,8 @@ namespace Launcher {
         private static string GetOsName() {
             IntPtr buf = IntPtr.Zero;
             try {
-                const int struts_size = 8192; // large enough for any struct utsname
-                buf = Marshal.AllocHGlobal(struts_size);
+                const int utsname_size = 8192; // large enough for any struct utsname
+                buf = Marshal.AllocHGlobal(utsname_size);
                 if (NativeMethods.uname(buf) == 0) {
                     // struct utsname starts with sysname, so reading up to the first NUL yields
                     // the kernel name, such as "Darwin".

@@ -43,10 +43,10 @@ namespace Launcher.Analytics
             {
                 if (subKey != null)
                 {
-                    var key = subKey.GetValue("AnalyticsOptOut");
+                    var setting = subKey.GetValue("AnalyticsOptOut");
                     int value;
 
-                    if (key != null && int.TryParse(key.ToString(), out value))
+                    if (setting != null && int.TryParse(setting.ToString(), out value))
                     {
                         optOut = value != 0;
                     }

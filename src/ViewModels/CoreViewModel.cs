@@ -102,14 +102,14 @@ namespace Launcher.ViewModels
         {
             var converter = new LocalizedResourceConverter();
             Profile profile = null;
-            uint name = 1;
+            uint number = 1;
             var success = false;
             // Tries the localized "Profile.New" name with 1, 2, 3 and so on until a name is free.
             // The first free number wins.
             while (!success)
             {
-                success = Profile.TryCreateProfile(converter.Convert(new object[] { name }, typeof(string), "Profile.New", CultureInfo.CurrentUICulture) as string, out profile);
-                name++;
+                success = Profile.TryCreateProfile(converter.Convert(new object[] { number }, typeof(string), "Profile.New", CultureInfo.CurrentUICulture) as string, out profile);
+                number++;
             }
 
             // Only the profile that was created gets imported and opened for editing.

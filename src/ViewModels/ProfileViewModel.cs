@@ -46,12 +46,12 @@ namespace Launcher.ViewModels
             }
             set
             {
-                var wo = Display.GetPrimaryDisplay().GetCurrentDisplayMode().Width;
-                var ho = Display.GetPrimaryDisplay().GetCurrentDisplayMode().Height;
+                var displaywidth = Display.GetPrimaryDisplay().GetCurrentDisplayMode().Width;
+                var displayheight = Display.GetPrimaryDisplay().GetCurrentDisplayMode().Height;
                 // Choosing exactly the native resolution stores 0x0 so the profile follows the
                 // display. On a 1920x1080 screen, Width 1280 with no stored height stores
                 // 1280x1080.
-                if (value == wo && Height == ho)
+                if (value == displaywidth && Height == displayheight)
                 {
                     Model.Width = 0;
                     Model.Height = 0;
@@ -60,7 +60,7 @@ namespace Launcher.ViewModels
                 {
                     Model.Width = value;
                     if (Model.Height == 0)
-                        Model.Height = ho;
+                        Model.Height = displayheight;
                 }
             }
         }
@@ -78,9 +78,9 @@ namespace Launcher.ViewModels
             }
             set
             {
-                var wo = Display.GetPrimaryDisplay().GetCurrentDisplayMode().Width;
-                var ho = Display.GetPrimaryDisplay().GetCurrentDisplayMode().Height;
-                if (value == ho && Width == wo)
+                var displaywidth = Display.GetPrimaryDisplay().GetCurrentDisplayMode().Width;
+                var displayheight = Display.GetPrimaryDisplay().GetCurrentDisplayMode().Height;
+                if (value == displayheight && Width == displaywidth)
                 {
                     Model.Width = 0;
                     Model.Height = 0;
@@ -89,7 +89,7 @@ namespace Launcher.ViewModels
                 {
                     Model.Height = value;
                     if (Model.Width == 0)
-                        Model.Width = wo;
+                        Model.Width = displaywidth;
                 }
             }
         }
